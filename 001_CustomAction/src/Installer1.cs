@@ -66,9 +66,7 @@ namespace CustomAction
             {
               Process command = new Process();
               command.StartInfo.FileName = strPath;
-              // The doubled quote in the verbatim string yields one quote character, so the
-              // argument ends with a quote right after the file name.
-              command.StartInfo.Arguments = strTargetPath + @"\i-Clickr.ini""";
+              command.StartInfo.Arguments = @"""" + strTargetPath + @"\i-Clickr.ini""";
               command.Start();
               while( !command.HasExited );
             }

@@ -161,17 +161,17 @@ namespace iClicker
         private static string FetchLogPath()
         {
             string dir = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            dir = dir.Substring(0, dir.LastIndexOf("\\"));
-            return dir + "\\log.txt";
+            dir = Path.GetDirectoryName(dir);
+            return Path.Combine(dir, "log.txt");
         }
 
         private static string FetchLogLevel()
         {
             string dir = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            dir = dir.Substring(0, dir.LastIndexOf("\\"));
+            dir = Path.GetDirectoryName(dir);
             try
             {
-                StreamReader reader = new StreamReader(File.OpenRead(dir + "\\log_level.txt"));
+                StreamReader reader = new StreamReader(File.OpenRead(Path.Combine(dir, "log_level.txt")));
                 string level = reader.ReadLine();
                 reader.Close();
                 return level;
