@@ -155,10 +155,11 @@ namespace iClicker
 
         public void ClientDisconnected(Connector c)
         {
-            labelStatus.Text = "Phone disconnected";
             // The phone can come back while the server runs.
-            if (c == connector)
-                new Thread(c.WaitForClient) { IsBackground = true }.Start();
+            if (c != connector)
+                return;
+            labelStatus.Text = "Phone disconnected";
+            new Thread(c.WaitForClient) { IsBackground = true }.Start();
         }
     }
 }
