@@ -17,8 +17,6 @@ namespace InTheHand.Net.Bluetooth
 {
     public enum RadioMode
     {
-        PowerOff,
-        Connectable,
         Discoverable,
     }
 
@@ -26,7 +24,7 @@ namespace InTheHand.Net.Bluetooth
     {
         private static readonly BluetoothRadio primary = new BluetoothRadio();
 
-        public RadioMode Mode = RadioMode.Connectable;
+        public RadioMode Mode;
 
         public static bool IsSupported
         {
