@@ -61,6 +61,7 @@ namespace CustomAction
             // Passing null reads the key's default value, which under App Paths holds the
             // executable's full path; a non-string value gives null.
             string strPath = theKey.GetValue( null ) as string; // ActiveSync installed
+            theKey.Close();
             // If the key exists but has no string default, the step ends without any message.
             if( strPath != null )
             {

@@ -103,6 +103,7 @@ namespace iClicker
             if (status > ERROR_OFFSET)
             {
                 last_err = "Cannot set wireless profile";
+                wf.FreeTmpProfile(profile);
                 return false;
             }
             wf.FreeTmpProfile(profile);

@@ -5,6 +5,7 @@ using System.Text;
 using System.Collections;
 using System.Threading;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace iClicker
 {
@@ -33,6 +34,7 @@ namespace iClicker
 
         public static Logger Log
         {
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get
             {
                 if (log == null)
@@ -138,7 +140,7 @@ namespace iClicker
             {
                 try
                 {
-                    for (int i = 0; i < cacheList.Count; i++)
+                    while (cacheList.Count > 0)
                     {
                         writer.Write(cacheList[0].ToString());
                         cacheList.RemoveAt(0);
