@@ -5,12 +5,12 @@ namespace iClicker
 {
     public class AdHoc
     {
+        const string ADHOC_IP = "192.168.161.1";
+        const string ADHOC_MASK = "255.255.255.0";
         /// <summary>
         /// Status codes above this offset count as failures everywhere in this class. A value
         /// exactly equal to it does not.
         /// </summary>
-        const string ADHOC_IP = "192.168.161.1";
-        const string ADHOC_MASK = "255.255.255.0";
         const int ERROR_OFFSET = 0x70000000;
 
         WiFiManLib.WiFiClass wf;        // COM object

@@ -172,8 +172,7 @@ namespace iClicker {
                 for (int i = 0; i < addrs.Length; i++) {
                     // filter out local addresses
                     if (!IPAddress.IsLoopback(addrs[i])) {
-                        IPEndPoint endpoint = new IPEndPoint(addrs[i], LISTENER_PORT);
-                        ipaddrs.Add(endpoint.Address.ToString());
+                        ipaddrs.Add(addrs[i].ToString());
                     }
                 }
             }
@@ -234,9 +233,6 @@ namespace iClicker {
 
                 tcpListener.Stop();
             }
-
-            return;
-
         }
 
         public override void CommandLoop(object obj) {

@@ -114,10 +114,8 @@ namespace iClicker
         /* This function draws marker as an indication that iClickr is actually connected in case the PC is hidden */
         public void DrawMarker() 
         {
-            int x;
-            int y;
-            x = 20;
-            y = 20;
+            int x = 20;
+            int y = 20;
             this.presentation.SlideShowWindow.View.DrawLine( x, y, x, y + 50);
             this.presentation.SlideShowWindow.View.DrawLine( x, y, x + 20, y );
             this.presentation.SlideShowWindow.View.DrawLine( x + 20, y, x + 30, y + 10);
