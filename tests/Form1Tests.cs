@@ -66,7 +66,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job1_MainWindowShowsTitleLogoAndConnections()
+    public void MainWindowShowsTitleLogoAndConnections()
     {
         Assert.Equal("i-Clickr 1.0", form.Text);
         Assert.NotNull(Ui.Field<PictureBox>(form, "pictureBoxLogo").Image);
@@ -76,7 +76,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job2_StartShowsThePresentationWithTheDemoMarker()
+    public void StartShowsThePresentationWithTheDemoMarker()
     {
         Start(deck);
         Assert.True(Slides.Loaded());
@@ -86,7 +86,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job2_MissingFileIsRefusedAndStartsNothing()
+    public void MissingFileIsRefusedAndStartsNothing()
     {
         Start(deck + ".missing");
         Assert.Equal("File not found: " + deck + ".missing", Text("labelStatus"));
@@ -95,7 +95,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job3_RemoteControlOverTcp()
+    public void RemoteControlOverTcp()
     {
         Start(deck);
         Assert.EndsWith(" port 1725", Text("labelAddress"));
@@ -134,7 +134,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job4_RemoteControlOverBluetooth()
+    public void RemoteControlOverBluetooth()
     {
         Start(deck, 1);
         using (Phone phone = new Phone(RadioLink.Port))
@@ -148,7 +148,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job4_BluetoothThatCannotStartShowsItsErrorAndStartsNothing()
+    public void BluetoothThatCannotStartShowsItsErrorAndStartsNothing()
     {
         TcpListener taken = new TcpListener(IPAddress.Loopback, RadioLink.Port);
         taken.Start();
@@ -168,7 +168,7 @@ public class Form1Tests : IDisposable
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void Job5_AdHocNetwork(bool staticIP)
+    public void AdHocNetworkIsJoinedOnStartAndLeftOnStop(bool staticIP)
     {
         WiFiClass wifi = new WiFiClass();
         string own = IP(wifi);
@@ -196,7 +196,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void Job6_LogKeepsOnlyTheLevelsOfLogLevelTxt()
+    public void LogKeepsOnlyTheLevelsOfLogLevelTxt()
     {
         string log = Path.Combine(Path.GetDirectoryName(typeof(Form1).Assembly.Location), "log.txt");
         long before = File.Exists(log) ? new FileInfo(log).Length : 0;

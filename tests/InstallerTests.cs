@@ -64,7 +64,7 @@ public class InstallerTests : IDisposable
     }
 
     [Fact]
-    public void Job7_YesRunsTheApplicationManagerWithTheQuotedIni()
+    public void YesRunsTheApplicationManagerWithTheQuotedIni()
     {
         string manager = Path.Combine(target, "ceappmgr.sh");
         File.WriteAllText(manager, "#!/bin/sh\necho \"$#|$1\" > \"" + target + "/args.txt\"\n");
@@ -77,7 +77,7 @@ public class InstallerTests : IDisposable
     [Theory]
     [InlineData(DialogResult.No, "The installer will not install i-Clickr on your mobile device.")]
     [InlineData(DialogResult.Yes, "This machine does not have ActiveSync installed.  The installer will skip the device installation.")]
-    public void Job7_WithoutTheManagerOnlyAMessageIsShown(DialogResult answer, string message)
+    public void WithoutTheManagerOnlyAMessageIsShown(DialogResult answer, string message)
     {
         Assert.Equal(message, Commit(answer, DialogResult.OK)[1]);
     }
